@@ -82,6 +82,7 @@ namespace LFStudio
                 folderpath = Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]) + "\\";
 
                 AppLFStudio.AppGrid = MainGrid;
+                AppLFStudio.statusbar = statusbar;
                 // Добавляем событие для treeView на нажатие клавиши.
                 tvExplorer.KeyDown += new KeyEventHandler(tvExplorer_KeyDown);
                 // Нужно для того чтобы отображать для этого treeView другие вложенные использовать другие темплейты.
@@ -135,15 +136,15 @@ namespace LFStudio
                 (cmc.cmFolder.Items[1] as MenuItem).Click += new RoutedEventHandler(delfolder_Click);
 
                 // Загружаем описание команд для автодополнения и сворачивания.
-                XmlSerializer dadasda = new XmlSerializer(typeof(adce),new Type[] { typeof(adce.Frame), typeof(adce.FrameDesc) });
+                XmlSerializer dadasda = new XmlSerializer(typeof(SettingsStore),new Type[] { typeof(SettingsStore.Frame), typeof(SettingsStore.FrameDesc) });
                 // main.xml must sit next to the executable. If it is missing, the exception jumps
                 // to the catch below, so the command lists, the projects and the plugins are never
                 // loaded.
                 FileStream dfs = new FileStream(folderpath + "main.xml", FileMode.Open);
                 
-                // G.AppSettings drives completion, folding and the frame combo boxes, so it has to
+                // AppGlobals.AppSettings drives completion, folding and the frame combo boxes, so it has to
                 // be set before any file is opened.
-                G.AppSettings = (adce)dadasda.Deserialize(dfs);
+                AppGlobals.AppSettings = (SettingsStore)dadasda.Deserialize(dfs);
                 
                 dfs.Close();
 
@@ -152,21 +153,21 @@ namespace LFStudio
                 // GetWordsList depends on that.
                 int i, j;
                 // Заполняем списки.
-                for (i = 0; i < G.AppSettings.Frames.Count; i++)
+                for (i = 0; i < AppGlobals.AppSettings.Frames.Count; i++)
                 {
-                    for (j = 0; j < (G.AppSettings.Frames[i].subframes.Count); j++)
+                    for (j = 0; j < (AppGlobals.AppSettings.Frames[i].subframes.Count); j++)
                     {
-                        subtagsinit.Add(G.AppSettings.Frames[i].subframes[j].init_tag);
+                        subtagsinit.Add(AppGlobals.AppSettings.Frames[i].subframes[j].init_tag);
                     }
                 }
                 int k, l;
                 // This loop must visit subframes in the same order as the loop above so that the
                 // two lists stay index-aligned.
-                for (k = 0; k < G.AppSettings.Frames.Count; k++)
+                for (k = 0; k < AppGlobals.AppSettings.Frames.Count; k++)
                 {
-                    for (l = 0; l < (G.AppSettings.Frames[k].subframes.Count); l++)
+                    for (l = 0; l < (AppGlobals.AppSettings.Frames[k].subframes.Count); l++)
                     {
-                        subtagsclose.Add(G.AppSettings.Frames[k].subframes[l].close_tag);
+                        subtagsclose.Add(AppGlobals.AppSettings.Frames[k].subframes[l].close_tag);
                     }
                 }
 
@@ -311,14 +312,14 @@ namespace LFStudio
                     (((sbRunGame.Content as StackPanel).Children[1]) as TextBlock).Text = "Run game(1)";
                 }
                 wProject wp;
-                // The path is copied before the properties dialog opens. Any path the user enters
-                // in that dialog is not seen by this launch.
-                string tooo = sbRungamepathtoexe;
                 if (!File.Exists(sbRungamepathtoexe))
                 {
                     wp = new wProject(lProjects[curProject]);
                     wp.ShowDialog();
+                    // The path entered in the properties dialog is the one launched.
+                    sbRungamepathtoexe = lProjects[curProject].path_to_exe;
                 }
+                string tooo = sbRungamepathtoexe;
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
                 info.FileName = tooo;
                 // The game is started from its own folder, so any relative paths it uses resolve
@@ -365,10 +366,10 @@ namespace LFStudio
             }
             else if (e.Key == Key.F && Keyboard.Modifiers == ModifierKeys.Control)
             {
-                // The find window works on G.gte and G.CurOffset, so both must be set before it is
+                // The find window works on AppGlobals.MainEditor and AppGlobals.CurOffset, so both must be set before it is
                 // shown.
-                G.gte = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                G.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
+                AppGlobals.MainEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                AppGlobals.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
                 e.Handled = true;
                 wf.ShowDialog();
             }
@@ -409,9 +410,9 @@ namespace LFStudio
         private List<string> GetTags0(string element = "")
         {
             List<string> ls = new List<string>();
-            for (int i = 0; i < G.AppSettings.Frames.Count; i++)
+            for (int i = 0; i < AppGlobals.AppSettings.Frames.Count; i++)
             {
-                ls.Add(G.AppSettings.Frames[i].init_tag);
+                ls.Add(AppGlobals.AppSettings.Frames[i].init_tag);
             }
             if (element != "")
             {
@@ -422,11 +423,11 @@ namespace LFStudio
         private List<string> SubFramesToString(string element = "")
         {
             List<string> ls = new List<string>();
-            for (int i = 0; i < G.AppSettings.Frames.Count; i++)
+            for (int i = 0; i < AppGlobals.AppSettings.Frames.Count; i++)
             {
-                for (int j = 0; j < G.AppSettings.Frames[i].subframes.Count; j++)
+                for (int j = 0; j < AppGlobals.AppSettings.Frames[i].subframes.Count; j++)
                 {
-                    ls.Add(G.AppSettings.Frames[i].subframes[j].init_tag);
+                    ls.Add(AppGlobals.AppSettings.Frames[i].subframes[j].init_tag);
                 }
             }
             if (element != "")
@@ -444,13 +445,13 @@ namespace LFStudio
             List<string> complitionFindWords = new List<string>();
             DocumentLine cl = ta.Document.GetLineByOffset(ta.Caret.Offset);
             string cur = ta.Document.GetText(cl.Offset, cl.Length);
-            for (int j = 0; j < G.AppSettings.Frames.Count; j++)
+            for (int j = 0; j < AppGlobals.AppSettings.Frames.Count; j++)
             {
                 // A line holding a top-level init tag either offers the known frame names, when
                 // the tag carries its content inline, or offers nothing.
-                if (LineConsist(cur.Split(' '), G.AppSettings.Frames[j].init_tag))
+                if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[j].init_tag))
                 {
-                    if (G.AppSettings.Frames[j].content_in_init_tag)
+                    if (AppGlobals.AppSettings.Frames[j].content_in_init_tag)
                     {
                         return StringsFromComboBox(cbGotoframename);
                     }
@@ -459,7 +460,7 @@ namespace LFStudio
                         return complitionFindWords;
                     }
                 }
-                else if (LineConsist(cur.Split(' '), G.AppSettings.Frames[j].close_tag))
+                else if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[j].close_tag))
                 {
                     return complitionFindWords;
                 }
@@ -488,72 +489,72 @@ namespace LFStudio
                     return complitionFindWords;
                 }
                 string prev = ta.Document.GetText(cl.Offset, cl.Length);
-                for (int j = 0; j < G.AppSettings.Frames.Count; j++)
+                for (int j = 0; j < AppGlobals.AppSettings.Frames.Count; j++)
                 {
-                    if (LineConsist(prev.Split(' '), G.AppSettings.Frames[j].init_tag))
+                    if (LineConsist(prev.Split(' '), AppGlobals.AppSettings.Frames[j].init_tag))
                     {
-                        if (G.AppSettings.Frames[j].body.Count == 0)
+                        if (AppGlobals.AppSettings.Frames[j].body.Count == 0)
                         {
-                            complitionFindWords = SubFramesToString(G.AppSettings.Frames[j].close_tag);
+                            complitionFindWords = SubFramesToString(AppGlobals.AppSettings.Frames[j].close_tag);
                         }
-                        else if (G.AppSettings.Frames[j].body.Count == 1)
+                        else if (AppGlobals.AppSettings.Frames[j].body.Count == 1)
                         {
                             // When a body has only one row, that row is offered only on the first
                             // line after the tag. Further down, subframe tags and the close tag
                             // are offered instead.
                             if (counterDown > 1)
                             {
-                                complitionFindWords = SubFramesToString(G.AppSettings.Frames[j].close_tag);
+                                complitionFindWords = SubFramesToString(AppGlobals.AppSettings.Frames[j].close_tag);
                             }
                             else
                             {
-                                complitionFindWords = BodyToString(G.AppSettings.Frames[j].body);
+                                complitionFindWords = BodyToString(AppGlobals.AppSettings.Frames[j].body);
                             }
                         }
                         else
                         {
-                            complitionFindWords = BodyToString(G.AppSettings.Frames[j].body, G.AppSettings.Frames[j].close_tag);
+                            complitionFindWords = BodyToString(AppGlobals.AppSettings.Frames[j].body, AppGlobals.AppSettings.Frames[j].close_tag);
                         }
                         return complitionFindWords;
                     }
-                    else if (LineConsist(prev.Split(' '), G.AppSettings.Frames[j].close_tag))
+                    else if (LineConsist(prev.Split(' '), AppGlobals.AppSettings.Frames[j].close_tag))
                     {
                         complitionFindWords = GetTags0();
                         return complitionFindWords;
                     }
-                    for (int m = 0; m < G.AppSettings.Frames[j].subframes.Count; m++)
+                    for (int m = 0; m < AppGlobals.AppSettings.Frames[j].subframes.Count; m++)
                     {
-                        if (LineConsist(prev.Split(' '), G.AppSettings.Frames[j].subframes[m].init_tag))
+                        if (LineConsist(prev.Split(' '), AppGlobals.AppSettings.Frames[j].subframes[m].init_tag))
                         {
-                            if (G.AppSettings.Frames[j].subframes[m].body.Count == 1)
+                            if (AppGlobals.AppSettings.Frames[j].subframes[m].body.Count == 1)
                             {
                                 if (counterDown > 1)
                                 {
                                     // An empty close tag means the subframe closes implicitly, so
                                     // the enclosing frame's options are offered again.
-                                    if (G.AppSettings.Frames[j].subframes[m].close_tag == "")
+                                    if (AppGlobals.AppSettings.Frames[j].subframes[m].close_tag == "")
                                     {
-                                        complitionFindWords = SubFramesToString(G.AppSettings.Frames[j].close_tag);
+                                        complitionFindWords = SubFramesToString(AppGlobals.AppSettings.Frames[j].close_tag);
                                     }
                                     else
                                     {
-                                        complitionFindWords = new List<string>() { G.AppSettings.Frames[j].subframes[m].close_tag };
+                                        complitionFindWords = new List<string>() { AppGlobals.AppSettings.Frames[j].subframes[m].close_tag };
                                     }
                                 }
                                 else
                                 {
-                                    complitionFindWords = BodyToString(G.AppSettings.Frames[j].subframes[m].body);
+                                    complitionFindWords = BodyToString(AppGlobals.AppSettings.Frames[j].subframes[m].body);
                                 }
                             }
                             else
                             {
-                                complitionFindWords = BodyToString(G.AppSettings.Frames[j].subframes[m].body, G.AppSettings.Frames[j].subframes[m].close_tag);
+                                complitionFindWords = BodyToString(AppGlobals.AppSettings.Frames[j].subframes[m].body, AppGlobals.AppSettings.Frames[j].subframes[m].close_tag);
                             }
                             return complitionFindWords;
                         }
-                        else if (LineConsist(prev.Split(' '), G.AppSettings.Frames[j].subframes[m].close_tag))
+                        else if (LineConsist(prev.Split(' '), AppGlobals.AppSettings.Frames[j].subframes[m].close_tag))
                         {
-                            complitionFindWords = SubFramesToString(G.AppSettings.Frames[j].close_tag);
+                            complitionFindWords = SubFramesToString(AppGlobals.AppSettings.Frames[j].close_tag);
                             return complitionFindWords;
                         }
                     }
@@ -567,22 +568,22 @@ namespace LFStudio
             // edit touches a line with a tag.
             DocumentLine cl = (sender as TextEditor).Document.GetLineByOffset((sender as TextEditor).CaretOffset);
             string cur = (sender as TextEditor).Document.GetText(cl.Offset, cl.Length);
-            for (int i = 0; i < G.AppSettings.Frames.Count; i++)
+            for (int i = 0; i < AppGlobals.AppSettings.Frames.Count; i++)
             {
-                if (LineConsist(cur.Split(' '), G.AppSettings.Frames[i].init_tag) || LineConsist(cur.Split(' '), G.AppSettings.Frames[i].close_tag))
+                if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].init_tag) || LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].close_tag))
                 {
                     // Folding is refreshed on the active document. foldingManager and
                     // foldingStrategy belong to the most recently opened editor, not necessarily
                     // this one.
                     foldingStrategy.UpdateFoldings(foldingManager, ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).Document);
-                    if (G.AppSettings.Frames[i].content_in_init_tag)
+                    if (AppGlobals.AppSettings.Frames[i].content_in_init_tag)
                     {
                         UpdateComboBoxs();
                     }
                 }
-                for (int j = 0; j < G.AppSettings.Frames[i].subframes.Count; j++)
+                for (int j = 0; j < AppGlobals.AppSettings.Frames[i].subframes.Count; j++)
                 {
-                    if (LineConsist(cur.Split(' '), G.AppSettings.Frames[i].subframes[j].init_tag) || LineConsist(cur.Split(' '), G.AppSettings.Frames[i].subframes[j].close_tag))
+                    if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].subframes[j].init_tag) || LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].subframes[j].close_tag))
                     {
                         foldingStrategy.UpdateFoldings(foldingManager, ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).Document);
                     }
@@ -616,7 +617,7 @@ namespace LFStudio
             DocumentLine cl = ta.Document.GetLineByOffset(ta.Caret.Offset);
             string cur = ta.Document.GetText(cl.Offset, cl.Length);
             string[] fdfg = cur.Split(' ');
-            fdfg = G.DeleteEmptyElements(fdfg);
+            fdfg = AppGlobals.DeleteEmptyElements(fdfg);
             if (fdfg.Length != 0)
             {
                 // A line that holds only "<frame>" is waiting for its number and name, so no
@@ -653,8 +654,7 @@ namespace LFStudio
         {
             try
             {
-                // The field is set even when there are no words. It returns to null only on
-                // Closed, which needs Show to have been called.
+                // The field returns to null on Closed, or at once when there are no words to show.
                 completionWindow = new CompletionWindow(sender);
                 var data = completionWindow.CompletionList.CompletionData;
                 List<string> words = GetWordsList(sender);
@@ -662,12 +662,16 @@ namespace LFStudio
                 {
                     data.Add(new MyCompletionData(words[i]));
                 }
+                // При открытии окна с выбором команд оно подменяет собой старое окно с выбором.
+                completionWindow.Closed += delegate { completionWindow = null; };
                 if (words.Count > 0)
                 {
                     completionWindow.Show();
                 }
-                // При открытии окна с выбором команд оно подменяет собой старое окно с выбором.
-                completionWindow.Closed += delegate { completionWindow = null; };
+                else
+                {
+                    completionWindow = null;
+                }
             }
             catch (Exception e)
             {
@@ -689,6 +693,7 @@ namespace LFStudio
                 newDoc.Tag = ed;
                 // Создаем текстовый редактор.
                 TextEditor te = new TextEditor();
+                te.numProject = numPrj;
                 te.TextArea.TextEntered += ta_TextEntered;
                 te.TextArea.TextEntering += ta_TextEntering;
                 
@@ -1002,9 +1007,7 @@ namespace LFStudio
                     // Закрываем поток.
                     fs.Close();
                     SaveProject(lProjects[curProject].currentpath);
-                    // The path passed here may be relative to the project folder after DeletePath,
-                    // which OpenFile does not resolve.
-                    OpenFile(DeletePath(saveFileDialog.FileName), ed, -1);
+                    OpenFile(saveFileDialog.FileName, ed, -1);
                 }
             }
             catch (Exception e)
@@ -1020,14 +1023,13 @@ namespace LFStudio
         private string DeletePath(string path)
         {
             int diff = path.IndexOf(lProjects[curProject].path_to_folder);
-            if (diff == -1)
+            // Only a true prefix is removed.
+            if (diff != 0)
             {
                 return path;
             }
             else
             {
-                // The prefix is removed from position 0 even when IndexOf found it further along
-                // the string.
                 path = path.Remove(0, lProjects[curProject].path_to_folder.Length);
                 return path;
             }
@@ -1397,9 +1399,8 @@ namespace LFStudio
         }
         private void SaveToProjectsTXT(string fn)
         {
-            // Appends a line to the "projects.txt" found in the working directory. The constructor
-            // reads it from folderpath.
-            StreamWriter sw = new StreamWriter("projects.txt", true, Encoding.UTF8);
+            // Appends a line to the "projects.txt" in folderpath, which the constructor reads.
+            StreamWriter sw = new StreamWriter(folderpath + "projects.txt", true, Encoding.UTF8);
             sw.WriteLine(fn);
             sw.Close();
         }
@@ -1463,7 +1464,7 @@ namespace LFStudio
                 }
                 // Creating the writer truncates the file, and the remaining projects are then
                 // written back in order.
-                StreamWriter sw = new StreamWriter("projects.txt");
+                StreamWriter sw = new StreamWriter(folderpath + "projects.txt");
                 sw.Close();
                 for (int i = 0; i < lProjects.Count; i++)
                 {
@@ -2215,8 +2216,8 @@ namespace LFStudio
         {
             try
             {
-                G.gte = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                G.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
+                AppGlobals.MainEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                AppGlobals.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
                 wf.tcFindAndReplace.SelectedIndex = 0;
                 wf.Show();
             }
@@ -2229,8 +2230,8 @@ namespace LFStudio
         {
             try
             {
-                G.gte = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                G.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
+                AppGlobals.MainEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                AppGlobals.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
                 wf.tcFindAndReplace.SelectedIndex = 1;
                 wf.Show();
             }

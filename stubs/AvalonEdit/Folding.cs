@@ -1,0 +1,112 @@
+// Plain stand-in for the AvalonEdit library (ICSharpCode.AvalonEdit), written from this project's calls; only the members the project uses.
+// Only FoldingManager.Install touches the WPF-based TextArea; everything else here is plain .NET.
+using System;
+using System.Collections.Generic;
+using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Editing;
+
+namespace ICSharpCode.AvalonEdit.Folding
+{
+    /// <summary>A folding to create: a range and the title shown for it.</summary>
+    public class NewFolding
+    {
+        public NewFolding()
+        {
+        }
+
+        public NewFolding(int start, int end)
+        {
+            StartOffset = start;
+            EndOffset = end;
+        }
+
+        public int StartOffset { get; set; }
+
+        public int EndOffset { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    /// <summary>A folding kept by a <see cref="FoldingManager"/>.</summary>
+    public class FoldingSection : TextSegment
+    {
+        internal FoldingSection()
+        {
+        }
+
+        /// <summary>The Name of the NewFolding it was made from.</summary>
+        public string Title { get; set; }
+
+        /// <summary>A plain flag: the stand-in editor cannot hide text.</summary>
+        public bool IsFolded { get; set; }
+    }
+
+    /// <summary>Keeps the foldings of one document.</summary>
+    public class FoldingManager
+    {
+        private readonly TextSegmentCollection<FoldingSection> foldings = new TextSegmentCollection<FoldingSection>();
+
+        public FoldingManager(TextDocument document)
+        {
+            if (document == null)
+            {
+                throw new ArgumentNullException(nameof(document));
+            }
+            Document = document;
+        }
+
+        public TextDocument Document { get; }
+
+        /// <summary>Always the same TextSegmentCollection&lt;FoldingSection&gt; object, refilled by UpdateFoldings.</summary>
+        public IEnumerable<FoldingSection> AllFoldings
+        {
+            get { return foldings; }
+        }
+
+        /// <summary>Creates a manager for the text area's document.</summary>
+        public static FoldingManager Install(TextArea textArea)
+        {
+            if (textArea == null)
+            {
+                throw new ArgumentNullException(nameof(textArea));
+            }
+            return new FoldingManager(textArea.Document);
+        }
+
+        /// <summary>
+        /// Replaces the foldings with one section per new folding, keeping IsFolded of an old section with the same range.
+        /// The stand-in ignores firstErrorOffset (the project only passes -1, meaning no error).
+        /// </summary>
+        public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
+        {
+            if (newFoldings == null)
+            {
+                throw new ArgumentNullException(nameof(newFoldings));
+            }
+            var folded = new HashSet<KeyValuePair<int, int>>();
+            foreach (FoldingSection old in foldings)
+            {
+                if (old.IsFolded)
+                {
+                    folded.Add(new KeyValuePair<int, int>(old.StartOffset, old.EndOffset));
+                }
+            }
+            var sections = new List<FoldingSection>();
+            foreach (NewFolding newFolding in newFoldings)
+            {
+                sections.Add(new FoldingSection
+                {
+                    StartOffset = newFolding.StartOffset,
+                    EndOffset = newFolding.EndOffset,
+                    Title = newFolding.Name,
+                    IsFolded = folded.Contains(new KeyValuePair<int, int>(newFolding.StartOffset, newFolding.EndOffset)),
+                });
+            }
+            foldings.Clear();
+            foreach (FoldingSection section in sections)
+            {
+                foldings.Add(section);
+            }
+        }
+    }
+}
