@@ -27,10 +27,6 @@ namespace AvalonDock
         // Adds it to the manager's DocumentPane and to its Documents.
         public void Show(DockingManager manager)
         {
-            if (manager == null)
-            {
-                throw new ArgumentNullException(nameof(manager));
-            }
             if (this.manager == manager)
             {
                 return;

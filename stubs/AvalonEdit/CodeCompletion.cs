@@ -43,10 +43,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 
         public CompletionWindow(TextArea textArea)
         {
-            if (textArea == null)
-            {
-                throw new ArgumentNullException(nameof(textArea));
-            }
             this.textArea = textArea;
             startOffset = textArea.Caret.Offset;
             CompletionList = new CompletionList();

@@ -31,10 +31,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public TextDocument(string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException(nameof(text));
-            }
             this.text = text;
             UndoStack = new UndoStack(this);
             RebuildLines();
@@ -49,10 +45,6 @@ namespace ICSharpCode.AvalonEdit.Document
             get { return text; }
             set
             {
-                if (value == null)
-                {
-                    throw new ArgumentNullException(nameof(value));
-                }
                 Replace(0, text.Length, value);
             }
         }
@@ -132,10 +124,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public void Replace(int offset, int length, string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException(nameof(text));
-            }
             CheckRange(offset, length);
             if (length == 0 && text.Length == 0)
             {
@@ -341,10 +329,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public void Add(T item)
         {
-            if (item == null)
-            {
-                throw new ArgumentNullException(nameof(item));
-            }
             // Insert after every item with the same or a smaller start.
             items.Insert(Search(item.StartOffset, true), item);
         }
@@ -364,10 +348,6 @@ namespace ICSharpCode.AvalonEdit.Document
         /// <summary>The segment after the given one, or null after the last.</summary>
         public T GetNextSegment(T segment)
         {
-            if (segment == null)
-            {
-                throw new ArgumentNullException(nameof(segment));
-            }
             int index = items.FindIndex(item => ReferenceEquals(item, segment));
             if (index < 0)
             {

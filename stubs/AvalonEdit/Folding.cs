@@ -48,10 +48,6 @@ namespace ICSharpCode.AvalonEdit.Folding
 
         public FoldingManager(TextDocument document)
         {
-            if (document == null)
-            {
-                throw new ArgumentNullException(nameof(document));
-            }
             Document = document;
         }
 
@@ -66,10 +62,6 @@ namespace ICSharpCode.AvalonEdit.Folding
         /// <summary>Creates a manager for the text area's document.</summary>
         public static FoldingManager Install(TextArea textArea)
         {
-            if (textArea == null)
-            {
-                throw new ArgumentNullException(nameof(textArea));
-            }
             return new FoldingManager(textArea.Document);
         }
 
@@ -79,10 +71,6 @@ namespace ICSharpCode.AvalonEdit.Folding
         /// </summary>
         public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
         {
-            if (newFoldings == null)
-            {
-                throw new ArgumentNullException(nameof(newFoldings));
-            }
             var folded = new HashSet<KeyValuePair<int, int>>();
             foreach (FoldingSection old in foldings)
             {

@@ -37,10 +37,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
         /// </summary>
         public static IHighlightingDefinition Load(XmlReader reader, HighlightingManager manager)
         {
-            if (reader == null)
-            {
-                throw new ArgumentNullException(nameof(reader));
-            }
             reader.MoveToContent();
             if (reader.NodeType != XmlNodeType.Element || reader.LocalName != "SyntaxDefinition")
             {
