@@ -10,7 +10,7 @@ namespace lf2dat
     /// </summary>
     public static class functions
     {
-        public const int HeaderLength = 123;
+        private const int HeaderLength = 123;
 
         public static string DatFileToPlainText(string path, string password)
         {
