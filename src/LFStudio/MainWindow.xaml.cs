@@ -572,10 +572,9 @@ namespace LFStudio
             {
                 if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].init_tag) || LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].close_tag))
                 {
-                    // Folding is refreshed on the active document. foldingManager and
-                    // foldingStrategy belong to the most recently opened editor, not necessarily
-                    // this one.
-                    foldingStrategy.UpdateFoldings(foldingManager, ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).Document);
+                    // Folding is refreshed on the edited editor, with its own strategy and folding
+                    // manager.
+                    ((sender as TextEditor).Tag as Lf2FoldingStrategy).UpdateFoldings((sender as TextEditor).foldingManager, (sender as TextEditor).Document);
                     if (AppGlobals.AppSettings.Frames[i].content_in_init_tag)
                     {
                         UpdateComboBoxs();
@@ -585,7 +584,7 @@ namespace LFStudio
                 {
                     if (LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].subframes[j].init_tag) || LineConsist(cur.Split(' '), AppGlobals.AppSettings.Frames[i].subframes[j].close_tag))
                     {
-                        foldingStrategy.UpdateFoldings(foldingManager, ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).Document);
+                        ((sender as TextEditor).Tag as Lf2FoldingStrategy).UpdateFoldings((sender as TextEditor).foldingManager, (sender as TextEditor).Document);
                     }
                 }
             }
@@ -697,12 +696,13 @@ namespace LFStudio
                 te.TextArea.TextEntered += ta_TextEntered;
                 te.TextArea.TextEntering += ta_TextEntering;
                 
-                // Each editor keeps its own strategy in Tag, because UpdateComboBoxs reads the
-                // frame names from there. The fields are overwritten and track only the latest
-                // editor.
+                // Each editor keeps its own strategy in Tag and its own folding manager, because
+                // UpdateComboBoxs and te_TextChanged read them from there. The fields are
+                // overwritten and track only the latest editor.
                 foldingStrategy = new Lf2FoldingStrategy();
                 te.Tag = foldingStrategy;
                 foldingManager = FoldingManager.Install(te.TextArea);
+                te.foldingManager = foldingManager;
 
                 // Add the text editor to the document
                 newDoc.Content = te;
@@ -1244,8 +1244,12 @@ namespace LFStudio
                             }
                         }
                     } 
-                    // Removes the final line break. Expects at least two lines to remain.
-                    te.Document.Remove(te.Document.Lines[te.Document.Lines.Count - 2].Offset + te.Document.Lines[te.Document.Lines.Count - 2].TotalLength - 1, 1);
+                    // Removes the final line break, whole, when the document ends with one.
+                    DocumentLine beforelast = te.Document.Lines[te.Document.Lines.Count - 1].PreviousLine;
+                    if (beforelast != null && te.Document.Lines[te.Document.Lines.Count - 1].Length == 0)
+                    {
+                        te.Document.Remove(beforelast.Offset + beforelast.Length, beforelast.TotalLength - beforelast.Length);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -1993,14 +1997,12 @@ namespace LFStudio
             {
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentTextArea.fs;
-                // The do-while runs before any null check, so a document with no foldings throws
-                // and the catch reports it.
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     current.IsFolded = true;
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2014,11 +2016,11 @@ namespace LFStudio
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentTextArea.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     current.IsFolded = false;
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2032,7 +2034,7 @@ namespace LFStudio
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 var fs = currentTextArea.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     // Level 1 is the set of block tags named here. Level 2 is "<phase>".
                     if (LineConsist(current.Title.Split(' '), "<frame>") ||
@@ -2043,7 +2045,7 @@ namespace LFStudio
                         current.IsFolded = true;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2057,7 +2059,7 @@ namespace LFStudio
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 var fs = currentTextArea.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     if (LineConsist(current.Title.Split(' '), "<frame>") ||
                         LineConsist(current.Title.Split(' '), "<weapon_strength_list>") ||
@@ -2067,7 +2069,7 @@ namespace LFStudio
                         current.IsFolded = false;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2081,14 +2083,14 @@ namespace LFStudio
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 var fs = currentTextArea.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     if (LineConsist(current.Title.Split(' '), "<phase>"))
                     {
                         current.IsFolded = true;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2102,14 +2104,14 @@ namespace LFStudio
                 TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 var fs = currentTextArea.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     if (LineConsist(current.Title.Split(' '), "<phase>"))
                     {
                         current.IsFolded = false;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {

@@ -12,5 +12,7 @@ namespace LFStudio
         public int numProject = -1;
         // The foldings of this editor, used by the fold and go-to commands.
         public TextSegmentCollection<FoldingSection> fs;
+        // The folding manager of this editor, refreshed by te_TextChanged.
+        public FoldingManager foldingManager;
     }
 }
