@@ -79,7 +79,7 @@ namespace LFStudio
                 InitializeComponent();
 
                 // Путь к папке приложения.
-                folderpath = Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]) + "\\";
+                folderpath = AppDomain.CurrentDomain.BaseDirectory;
 
                 AppLFStudio.AppGrid = MainGrid;
                 AppLFStudio.statusbar = statusbar;
@@ -282,17 +282,17 @@ namespace LFStudio
             for (int k = 0; k < lProjects.Count; k++)
             {
                 // The header is the path of the project root entry, which is files[0][0]. The Tag
-                // carries the exe path that sbRunGame_Click launches.
-                sbRunGame.Items.Add(new MenuItem() { Header = (((lProjects[k].files[0]) as System.Collections.ArrayList)[0] as cProject.EntityDesc).path, Tag = lProjects[k].path_to_exe });
+                // carries the project whose exe sbRunGame_Click launches, so entry k is project k.
+                sbRunGame.Items.Add(new MenuItem() { Header = (((lProjects[k].files[0]) as System.Collections.ArrayList)[0] as cProject.EntityDesc).path, Tag = lProjects[k] });
                 ((sbRunGame.Items[sbRunGame.Items.Count - 1]) as MenuItem).Click += new RoutedEventHandler(sbRunGameClick);
             }
         }
-        string sbRungamepathtoexe = null;
+        cProject sbRungameproject = null;
         private void sbRunGameClick(object sender, RoutedEventArgs e)
         {
             // The index shown in "Run game(n)" is 1-based. It is taken from the item's position in
             // the split button.
-            sbRungamepathtoexe = (sender as MenuItem).Tag as string;
+            sbRungameproject = (sender as MenuItem).Tag as cProject;
             (((sbRunGame.Content as StackPanel).Children[1]) as TextBlock).Text = "Run game(" + (sbRunGame.Items.IndexOf(sender) + 1).ToString() + ")";
         }
         private void sbRunGame_Click(object sender, RoutedEventArgs e)
@@ -304,22 +304,22 @@ namespace LFStudio
                 {
                     return;
                 }
-                else if(sbRungamepathtoexe == null)
+                else if(sbRungameproject == null)
                 {
                     // If the user never picked an entry, the first project's exe is used by
                     // default.
-                    sbRungamepathtoexe = (sbRunGame.Items[0] as MenuItem).Tag as string;
+                    sbRungameproject = (sbRunGame.Items[0] as MenuItem).Tag as cProject;
                     (((sbRunGame.Content as StackPanel).Children[1]) as TextBlock).Text = "Run game(1)";
                 }
                 wProject wp;
-                if (!File.Exists(sbRungamepathtoexe))
+                if (!File.Exists(sbRungameproject.path_to_exe))
                 {
-                    wp = new wProject(lProjects[curProject]);
+                    wp = new wProject(sbRungameproject);
                     wp.ShowDialog();
-                    // The path entered in the properties dialog is the one launched.
-                    sbRungamepathtoexe = lProjects[curProject].path_to_exe;
                 }
-                string tooo = sbRungamepathtoexe;
+                // The exe is read from the project at the click, so the path entered in the
+                // properties dialog is the one launched.
+                string tooo = sbRungameproject.path_to_exe;
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
                 info.FileName = tooo;
                 // The game is started from its own folder, so any relative paths it uses resolve
@@ -754,15 +754,14 @@ namespace LFStudio
                     //Загрузка, если файл-данные шифрованы.
                     string tetext;
                     // A project number of -1 marks a file opened outside any project, which uses
-                    // the default password. Otherwise the current project's password is used, not
-                    // necessarily the password of project numPrj.
+                    // the default password. Otherwise the password of project numPrj is used.
                     if (numPrj == -1)
                     {
                         tetext = lf2dat.functions.DatFileToPlainText(fn, "SiuHungIsAGoodBearBecauseHeIsVeryGood");
                     }
                     else
                     {
-                        tetext = lf2dat.functions.DatFileToPlainText(fn, lProjects[curProject].pass);
+                        tetext = lf2dat.functions.DatFileToPlainText(fn, lProjects[numPrj].pass);
                     }
                     te.Text = tetext;
                 }
@@ -1007,7 +1006,7 @@ namespace LFStudio
                     // Закрываем поток.
                     fs.Close();
                     SaveProject(lProjects[curProject].currentpath);
-                    OpenFile(saveFileDialog.FileName, ed, -1);
+                    OpenFile(saveFileDialog.FileName, ed, curProject);
                 }
             }
             catch (Exception e)
@@ -1058,29 +1057,36 @@ namespace LFStudio
                     tmpItem.Focus();
                     tmpItem.IsSelected = true;
                     TagDesc td = tmpItem.Tag as TagDesc;
-                    lfTreeViewItem lfBuffer = tmpItem;
-                    // Walks up to the nearest project or projects node and shows its index in the
-                    // status bar. The root node shows "-1".
-                    while (lfBuffer != null)
-                    {
-                        if (lfBuffer.Type == lfTreeViewItem.Projects)
-                        {
-                            (AppLFStudio.statusbar.Items[0] as TextBlock).Text = "-1";
-                            break;
-                        }
-                        else if (lfBuffer.Type == lfTreeViewItem.Project)
-                        {
-                            (AppLFStudio.statusbar.Items[0] as TextBlock).Text = tviProjects.Items.IndexOf(lfBuffer).ToString();
-                            break;
-                        }
-                        lfBuffer = lfBuffer.Parent as lfTreeViewItem;
-
-                    }
+                    // The item may already have been selected, so its project is made current here too.
+                    tvExplorer_SelectedItemChanged(tvExplorer, null);
                 }
             }
             catch (Exception e)
             {
                 new wException(e).ShowDialog();
+            }
+        }
+        // Проект выбранного item становится текущим.
+        private void tvExplorer_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            lfTreeViewItem lfBuffer = tvExplorer.SelectedItem as lfTreeViewItem;
+            // Walks up to the nearest project or projects node and shows its index in the
+            // status bar. The root node shows "-1" and leaves curProject as it is.
+            while (lfBuffer != null)
+            {
+                if (lfBuffer.Type == lfTreeViewItem.Projects)
+                {
+                    (AppLFStudio.statusbar.Items[0] as TextBlock).Text = "-1";
+                    break;
+                }
+                else if (lfBuffer.Type == lfTreeViewItem.Project)
+                {
+                    curProject = tviProjects.Items.IndexOf(lfBuffer);
+                    (AppLFStudio.statusbar.Items[0] as TextBlock).Text = curProject.ToString();
+                    break;
+                }
+                lfBuffer = lfBuffer.Parent as lfTreeViewItem;
+
             }
         }
         // Событие на контекстное меню для открытия файла.
@@ -1301,11 +1307,11 @@ namespace LFStudio
                 string pf;
                 cProject.EntityDesc ed = (cProject.EntityDesc)(DockManager.ActiveContent as DocumentContent).Tag;
                 TextEditor te = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                // A leading backslash marks a path relative to the current project folder, as
+                // A leading backslash marks a path relative to the editor's project folder, as
                 // produced by DeletePath.
                 if (ed.path[0].CompareTo('\\') == 0)
                 {
-                    pf = lProjects[curProject].path_to_folder + ed.path;
+                    pf = lProjects[te.numProject].path_to_folder + ed.path;
                 }
                 else
                 {
@@ -1315,7 +1321,7 @@ namespace LFStudio
                 {
                     if (te.numProject != -1)
                     {
-                        lf2dat.functions.PlainTextToDatFile(te.Text, pf, lProjects[curProject].pass, "");
+                        lf2dat.functions.PlainTextToDatFile(te.Text, pf, lProjects[te.numProject].pass, "");
                     }
                     else
                     {
@@ -1336,8 +1342,7 @@ namespace LFStudio
         }
         private void sall_Click(object sender, RoutedEventArgs e)
         {
-            // Relative paths resolve against the current project, not against each document's own
-            // project.
+            // Relative paths resolve against each document's own project.
             for (int i = 0; i < DockManager.Documents.Count; i++)
             {
                 TextEditor te= (DockManager.Documents[i].Content) as TextEditor;
@@ -1345,7 +1350,7 @@ namespace LFStudio
                 cProject.EntityDesc ed = (cProject.EntityDesc)DockManager.Documents[i].Tag;
                 if (ed.path[0].CompareTo('\\') == 0)
                 {
-                    pf = lProjects[curProject].path_to_folder + ed.path;
+                    pf = lProjects[te.numProject].path_to_folder + ed.path;
                 }
                 else
                 {
@@ -1355,7 +1360,7 @@ namespace LFStudio
                 {
                     if (te.numProject != -1)
                     {
-                        lf2dat.functions.PlainTextToDatFile(te.Text, pf, lProjects[curProject].pass, "");
+                        lf2dat.functions.PlainTextToDatFile(te.Text, pf, lProjects[te.numProject].pass, "");
                     }
                     else
                     {
@@ -1454,8 +1459,8 @@ namespace LFStudio
         {
             try
             {
-                // Assumes curProject is also the index of the project's node under the projects
-                // item.
+                // curProject is the index of the clicked project's node under the projects item,
+                // as the walk-up in tvExplorer_SelectedItemChanged found it.
                 tviProjects.Items.RemoveAt(curProject);
                 lProjects.RemoveAt(curProject);
                 if (lProjects.Count == 0)
@@ -1623,11 +1628,11 @@ namespace LFStudio
                 string pathtofile = td.pathtofile;
                 if (pathtofile[0].CompareTo('\\') == 0)
                 {
-                    OpenFile(lProjects[curProject].path_to_folder + td.pathtofile, td.ptofiles as cProject.EntityDesc, td.nproject);
+                    OpenFile(lProjects[curProject].path_to_folder + td.pathtofile, td.ptofiles as cProject.EntityDesc, curProject);
                 }
                 else
                 {
-                    OpenFile(td.pathtofile, td.ptofiles as cProject.EntityDesc, td.nproject);
+                    OpenFile(td.pathtofile, td.ptofiles as cProject.EntityDesc, curProject);
                 }
             }
             catch(Exception ex)
@@ -1643,7 +1648,7 @@ namespace LFStudio
                 {
                     return;
                 }
-                if ((((sender as TreeView).SelectedItem)as lfTreeViewItem).Type == "projects")
+                if ((((sender as TreeView).SelectedItem)as lfTreeViewItem).Type == lfTreeViewItem.Projects)
                 {
                     return;
                 }
@@ -1703,9 +1708,9 @@ namespace LFStudio
                     if (tditem.ptofiles is cProject.EntityDesc)
                     {
                         cProject.EntityDesc ntd = tditem.ptofiles as cProject.EntityDesc;
-                        // The old name is cut from its first occurrence in the path onward and the
-                        // new name is appended. The file on disk is moved to match.
-                        int delindex = ntd.path.IndexOf(newetb.oldText);
+                        // The old name is cut from its last occurrence in the path, the file name,
+                        // and the new name is appended. The file on disk is moved to match.
+                        int delindex = ntd.path.LastIndexOf(newetb.oldText);
                         StringBuilder sb = new StringBuilder(ntd.path);
                         sb.Remove(delindex, ntd.path.Length - delindex);
                         sb.Append(newetb.Text);
@@ -1718,6 +1723,8 @@ namespace LFStudio
                             File.Move(lProjects[curProject].path_to_folder + (tditem.ptofiles as cProject.EntityDesc).path, lProjects[curProject].path_to_folder + sb.ToString());
                         }
                         (tditem.ptofiles as cProject.EntityDesc).path = sb.ToString();
+                        // openfile_Click opens the item by this path.
+                        tditem.pathtofile = sb.ToString();
                     }
                     SaveProject(lProjects[curProject].currentpath);
                     FillsbRunGame();
