@@ -5,10 +5,10 @@ using System.Windows.Input;
 
 namespace Borgstrup.EditableTextBlock
 {
-    // Shows string.Format(TextFormat, Text) in a TextBlock; in edit mode a TextBox takes its place.
+    // Shows string.Format(TextFormat, Text) as its Content; in edit mode a TextBox takes its place.
+    // The string makes WPF build the TextBlock in the template, so a click's Source is this control.
     public class EditableTextBlock : UserControl
     {
-        private readonly TextBlock textBlock = new TextBlock();
         private readonly TextBox textBox = new TextBox();
         private string text = string.Empty;
         private string textFormat = "{0}";
@@ -24,8 +24,7 @@ namespace Borgstrup.EditableTextBlock
             textBox.TextChanged += OnTextBoxTextChanged;
             textBox.PreviewKeyDown += OnTextBoxPreviewKeyDown;
             textBox.LostKeyboardFocus += OnTextBoxLostKeyboardFocus;
-            Content = textBlock;
-            UpdateTextBlock();
+            UpdateContent();
         }
 
         public string Text
@@ -34,7 +33,7 @@ namespace Borgstrup.EditableTextBlock
             set
             {
                 text = value;
-                UpdateTextBlock();
+                UpdateContent();
                 if (isInEditMode && textBox.Text != text)
                 {
                     textBox.Text = text;
@@ -49,7 +48,7 @@ namespace Borgstrup.EditableTextBlock
             set
             {
                 textFormat = value;
-                UpdateTextBlock();
+                UpdateContent();
             }
         }
 
@@ -74,14 +73,17 @@ namespace Borgstrup.EditableTextBlock
                 }
                 else
                 {
-                    Content = textBlock;
+                    UpdateContent();
                 }
             }
         }
 
-        private void UpdateTextBlock()
+        private void UpdateContent()
         {
-            textBlock.Text = string.Format(textFormat, text);
+            if (!isInEditMode)
+            {
+                Content = string.Format(textFormat, text);
+            }
         }
 
         // The TextBox can take focus only once it is in the tree.
@@ -116,15 +118,16 @@ namespace Borgstrup.EditableTextBlock
             }
         }
 
-        // Losing focus keeps the text, except to the TextBox's own Cut/Copy/Paste menu.
+        // Losing focus during an edit puts oldText back as Escape does, except to the TextBox's own Cut/Copy/Paste menu.
         private void OnTextBoxLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             FrameworkElement newFocus = e.NewFocus as FrameworkElement;
-            if (newFocus is ContextMenu || (newFocus != null && newFocus.Parent is ContextMenu))
+            if (!isInEditMode || newFocus is ContextMenu || (newFocus != null && newFocus.Parent is ContextMenu))
             {
                 return;
             }
             IsInEditMode = false;
+            Text = oldText;
         }
     }
 }
