@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace AvalonDock
 {
-    // A tool window inside a DockablePane. Close hides it; Show brings it back.
+    // A tool window inside a DockablePane. Close, also from the button on its tab, hides it; Show brings it back.
     public class DockableContent : TabItem
     {
         private static readonly RoutedEvent StateChangedEvent = EventManager.RegisterRoutedEvent(
@@ -24,14 +24,16 @@ namespace AvalonDock
             remove { RemoveHandler(StateChangedEvent, value); }
         }
 
-        // Shown on the tab.
+        // Shown on the tab, beside a small button that closes it.
         public string Title
         {
             get { return title; }
             set
             {
                 title = value;
-                Header = value;
+                Button close = new Button { Content = "x", Margin = new Thickness(4, 0, 0, 0) };
+                close.Click += (sender, e) => Close();
+                Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { new TextBlock { Text = value }, close } };
             }
         }
 
