@@ -273,7 +273,7 @@ namespace ICSharpCode.AvalonEdit.Document
             redoList.Clear();
         }
 
-        /// <summary>Forgets the whole history (used after loading a file).</summary>
+        /// <summary>Forgets the whole history (used when the editor's Text is set).</summary>
         internal void Clear()
         {
             undoList.Clear();
