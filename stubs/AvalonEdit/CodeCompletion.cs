@@ -3,10 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Interop;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 
@@ -31,15 +32,16 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
     }
 
     /// <summary>
-    /// A small window listing completion entries near the caret. Enter or double-click completes the selected entry;
-    /// Escape or losing activation closes it.
+    /// A popup listing completion entries below the caret. The editor keeps the keyboard focus and passes it its keys:
+    /// Up and Down move the selection, Enter or Tab completes the selected entry, Escape closes it.
+    /// The selection follows the text typed since it opened; it closes when the editor loses keyboard focus.
+    /// Double-click also completes an entry.
     /// </summary>
-    public class CompletionWindow : Window
+    public class CompletionWindow : Popup
     {
         private readonly TextArea textArea;
         private readonly int startOffset;
         private readonly ListBox listBox;
-        private bool closing;
 
         public CompletionWindow(TextArea textArea)
         {
@@ -47,54 +49,42 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             startOffset = textArea.Caret.Offset;
             CompletionList = new CompletionList();
 
-            listBox = new ListBox { MinWidth = 150, MaxHeight = 250, BorderThickness = new Thickness(0) };
-            Content = listBox;
-            WindowStyle = WindowStyle.None;
-            ResizeMode = ResizeMode.NoResize;
-            SizeToContent = SizeToContent.WidthAndHeight;
-            ShowInTaskbar = false;
-            BorderThickness = new Thickness(1);
-            BorderBrush = SystemColors.ActiveBorderBrush;
-
-            Window mainWindow = Application.Current != null ? Application.Current.MainWindow : null;
-            if (mainWindow != null && mainWindow != this && new WindowInteropHelper(mainWindow).Handle != IntPtr.Zero)
-            {
-                Owner = mainWindow;
-            }
-            PlaceNearCaret();
+            // Nothing in the list takes the focus, so a click does not close it.
+            listBox = new ListBox { MinWidth = 150, MaxHeight = 250, Focusable = false };
+            Child = listBox;
+            PlacementTarget = textArea.TextBox;
+            Placement = PlacementMode.Bottom;
 
             ((INotifyCollectionChanged)CompletionList.CompletionData).CollectionChanged += (sender, e) => RefreshItems();
             listBox.MouseDoubleClick += OnListBoxMouseDoubleClick;
-            PreviewKeyDown += OnPreviewKeyDown;
-            Deactivated += (sender, e) => CloseOnce();
-            Loaded += OnLoaded;
+            listBox.SelectionChanged += (sender, e) =>
+            {
+                if (listBox.SelectedItem != null)
+                {
+                    listBox.ScrollIntoView(listBox.SelectedItem);
+                }
+            };
         }
 
         public CompletionList CompletionList { get; }
 
-        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        /// <summary>Opens it below the caret offset it was made at, with the first entry selected; it listens to the editor until Closed.</summary>
+        public void Show()
         {
-            base.OnClosing(e);
-            closing = !e.Cancel;
+            PlacementRectangle = textArea.TextBox.GetRectFromCharacterIndex(startOffset);
+            listBox.SelectedIndex = 0;
+            textArea.TextBox.PreviewKeyDown += OnPreviewKeyDown;
+            textArea.TextBox.LostKeyboardFocus += OnLostKeyboardFocus;
+            textArea.Document.TextChanged += OnDocumentTextChanged;
+            IsOpen = true;
         }
 
-        private void PlaceNearCaret()
+        protected override void OnClosed(EventArgs e)
         {
-            TextBox textBox = textArea.TextBox;
-            PresentationSource source = PresentationSource.FromVisual(textBox);
-            if (source != null && source.CompositionTarget != null)
-            {
-                Rect caretRect = textBox.GetRectFromCharacterIndex(Math.Min(startOffset, textBox.Text.Length));
-                if (!caretRect.IsEmpty)
-                {
-                    Point onScreen = source.CompositionTarget.TransformFromDevice.Transform(textBox.PointToScreen(caretRect.BottomLeft));
-                    WindowStartupLocation = WindowStartupLocation.Manual;
-                    Left = onScreen.X;
-                    Top = onScreen.Y;
-                    return;
-                }
-            }
-            WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+            textArea.TextBox.PreviewKeyDown -= OnPreviewKeyDown;
+            textArea.TextBox.LostKeyboardFocus -= OnLostKeyboardFocus;
+            textArea.Document.TextChanged -= OnDocumentTextChanged;
+            base.OnClosed(e);
         }
 
         private void RefreshItems()
@@ -107,42 +97,56 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             listBox.Items.Clear();
             foreach (ICompletionData data in CompletionList.CompletionData)
             {
-                listBox.Items.Add(new ListBoxItem { Content = data.Content ?? data.Text, Tag = data });
+                listBox.Items.Add(new ListBoxItem { Content = data.Content ?? data.Text, Tag = data, Focusable = false });
             }
         }
 
-        private void OnLoaded(object sender, RoutedEventArgs e)
-        {
-            if (listBox.Items.Count > 0)
-            {
-                listBox.SelectedIndex = 0;
-                ((ListBoxItem)listBox.Items[0]).Focus();
-            }
-            else
-            {
-                listBox.Focus();
-            }
-        }
-
+        // Keys typed in the editor while the list is open.
         private void OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 e.Handled = true;
+                listBox.SelectedIndex = Math.Max(0, Math.Min(listBox.Items.Count - 1, listBox.SelectedIndex + (e.Key == Key.Down ? 1 : -1)));
+            }
+            else if (e.Key == Key.Enter || e.Key == Key.Tab)
+            {
+                // With no entry selected the key goes on to the editor.
+                e.Handled = listBox.SelectedItem != null;
                 CompleteSelected();
             }
             else if (e.Key == Key.Escape)
             {
                 e.Handled = true;
-                CloseOnce();
+                IsOpen = false;
             }
+        }
+
+        private void OnLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            IsOpen = false;
+        }
+
+        // Selects the first entry that starts with the text typed since it opened; a change that puts the caret before that closes it.
+        private void OnDocumentTextChanged(object sender, EventArgs e)
+        {
+            int caretOffset = textArea.Caret.Offset;
+            if (caretOffset < startOffset)
+            {
+                IsOpen = false;
+                return;
+            }
+            string typed = textArea.Document.GetText(startOffset, caretOffset - startOffset);
+            listBox.SelectedItem = listBox.Items.Cast<ListBoxItem>().FirstOrDefault(item => ((ICompletionData)item.Tag).Text.StartsWith(typed, StringComparison.Ordinal));
         }
 
         private void OnListBoxMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (ItemsControl.ContainerFromElement(listBox, e.OriginalSource as DependencyObject) is ListBoxItem)
+            ListBoxItem item = ItemsControl.ContainerFromElement(listBox, e.OriginalSource as DependencyObject) as ListBoxItem;
+            if (item != null)
             {
                 e.Handled = true;
+                listBox.SelectedItem = item;
                 CompleteSelected();
             }
         }
@@ -151,27 +155,17 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         {
             var item = listBox.SelectedItem as ListBoxItem;
             var data = item != null ? item.Tag as ICompletionData : null;
-            if (data == null)
+            if (data != null)
             {
-                return;
+                int caretOffset = textArea.Caret.Offset;
+                var segment = new TextSegment
+                {
+                    StartOffset = Math.Min(startOffset, caretOffset),
+                    EndOffset = Math.Max(startOffset, caretOffset),
+                };
+                data.Complete(textArea, segment, EventArgs.Empty);
             }
-            int caretOffset = textArea.Caret.Offset;
-            var segment = new TextSegment
-            {
-                StartOffset = Math.Min(startOffset, caretOffset),
-                EndOffset = Math.Max(startOffset, caretOffset),
-            };
-            data.Complete(textArea, segment, EventArgs.Empty);
-            CloseOnce();
-        }
-
-        private void CloseOnce()
-        {
-            if (!closing)
-            {
-                closing = true;
-                Close();
-            }
+            IsOpen = false;
         }
     }
 }
