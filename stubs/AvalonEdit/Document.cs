@@ -39,6 +39,9 @@ namespace ICSharpCode.AvalonEdit.Document
         /// <summary>Raised after every change of the text.</summary>
         public event EventHandler TextChanged;
 
+        /// <summary>Raised after every change, before TextChanged, so that TextChanged handlers find FoldingManager sections moved.</summary>
+        internal event EventHandler Changed;
+
         /// <summary>The whole text; setting it replaces everything as one undoable change.</summary>
         public string Text
         {
@@ -67,7 +70,7 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public UndoStack UndoStack { get; }
 
-        /// <summary>Offset, removed length and inserted length of the latest change (used by the editor).</summary>
+        /// <summary>Offset, removed length and inserted length of the latest change (used by the editor and MapPosition).</summary>
         internal int LastChangeOffset { get; private set; }
         internal int LastChangeRemovedLength { get; private set; }
         internal int LastChangeInsertedLength { get; private set; }
@@ -104,6 +107,20 @@ namespace ICSharpCode.AvalonEdit.Document
                 }
             }
             return lines[low];
+        }
+
+        /// <summary>Where a position ends up after the latest change: before it stays, after it shifts, inside removed text goes to the change start.</summary>
+        internal int MapPosition(int position)
+        {
+            if (position < LastChangeOffset)
+            {
+                return position;
+            }
+            if (position >= LastChangeOffset + LastChangeRemovedLength)
+            {
+                return position - LastChangeRemovedLength + LastChangeInsertedLength;
+            }
+            return LastChangeOffset;
         }
 
         public string GetText(int offset, int length)
@@ -145,6 +162,7 @@ namespace ICSharpCode.AvalonEdit.Document
             LastChangeOffset = offset;
             LastChangeRemovedLength = length;
             LastChangeInsertedLength = insertedText.Length;
+            Changed?.Invoke(this, EventArgs.Empty);
             TextChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -295,7 +313,7 @@ namespace ICSharpCode.AvalonEdit.Document
         }
     }
 
-    /// <summary>A range StartOffset..EndOffset (not moved by document changes in this stand-in).</summary>
+    /// <summary>A range StartOffset..EndOffset (only a FoldingManager moves its sections with document changes).</summary>
     public class TextSegment : ISegment
     {
         public int StartOffset { get; set; }

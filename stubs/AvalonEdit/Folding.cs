@@ -49,6 +49,15 @@ namespace ICSharpCode.AvalonEdit.Folding
         public FoldingManager(TextDocument document)
         {
             Document = document;
+            // The sections move with each change, as the editor's caret does.
+            document.Changed += (sender, e) =>
+            {
+                foreach (FoldingSection section in foldings)
+                {
+                    section.StartOffset = document.MapPosition(section.StartOffset);
+                    section.EndOffset = document.MapPosition(section.EndOffset);
+                }
+            };
         }
 
         public TextDocument Document { get; }
