@@ -7,12 +7,11 @@ using System.Collections.ObjectModel;
 
 namespace ICSharpCode.AvalonEdit.Document
 {
-    /// <summary>A range of text: Offset to EndOffset.</summary>
+    /// <summary>A range of text: Length characters from Offset.</summary>
     public interface ISegment
     {
         int Offset { get; }
         int Length { get; }
-        int EndOffset { get; }
     }
 
     /// <summary>
@@ -52,11 +51,6 @@ namespace ICSharpCode.AvalonEdit.Document
             }
         }
 
-        public int TextLength
-        {
-            get { return text.Length; }
-        }
-
         /// <summary>The lines; index 0 is line 1.</summary>
         public IList<DocumentLine> Lines
         {
@@ -85,7 +79,7 @@ namespace ICSharpCode.AvalonEdit.Document
             return lines[number - 1];
         }
 
-        /// <summary>Gets the line containing the offset (a line's break belongs to it; TextLength gives the last line).</summary>
+        /// <summary>Gets the line containing the offset (a line's break belongs to it; the text's length gives the last line).</summary>
         public DocumentLine GetLineByOffset(int offset)
         {
             if (offset < 0 || offset > text.Length)
@@ -127,11 +121,6 @@ namespace ICSharpCode.AvalonEdit.Document
         {
             CheckRange(offset, length);
             return text.Substring(offset, length);
-        }
-
-        public void Insert(int offset, string text)
-        {
-            Replace(offset, 0, text);
         }
 
         public void Remove(int offset, int length)
@@ -320,11 +309,10 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public int EndOffset { get; set; }
 
-        /// <summary>EndOffset - StartOffset; setting it moves EndOffset.</summary>
+        /// <summary>EndOffset - StartOffset.</summary>
         public int Length
         {
             get { return EndOffset - StartOffset; }
-            set { EndOffset = StartOffset + value; }
         }
 
         /// <summary>Same as StartOffset.</summary>
@@ -339,11 +327,6 @@ namespace ICSharpCode.AvalonEdit.Document
         where T : TextSegment
     {
         private readonly List<T> items = new List<T>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         public void Add(T item)
         {

@@ -1,5 +1,4 @@
 // Plain stand-in for the AvalonEdit library (ICSharpCode.AvalonEdit), written from this project's calls; only the members the project uses.
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -20,7 +19,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         public int Offset
         {
             get { return textBox.CaretIndex; }
-            set { textBox.CaretIndex = Math.Max(0, Math.Min(value, textBox.Text.Length)); }
         }
     }
 

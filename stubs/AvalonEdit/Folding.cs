@@ -1,6 +1,5 @@
 // Plain stand-in for the AvalonEdit library (ICSharpCode.AvalonEdit), written from this project's calls; only the members the project uses.
 // Only FoldingManager.Install touches the WPF-based TextArea; everything else here is plain .NET.
-using System;
 using System.Collections.Generic;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -10,19 +9,15 @@ namespace ICSharpCode.AvalonEdit.Folding
     /// <summary>A folding to create: a range and the title shown for it.</summary>
     public class NewFolding
     {
-        public NewFolding()
-        {
-        }
-
         public NewFolding(int start, int end)
         {
             StartOffset = start;
             EndOffset = end;
         }
 
-        public int StartOffset { get; set; }
+        public int StartOffset { get; }
 
-        public int EndOffset { get; set; }
+        public int EndOffset { get; }
 
         public string Name { get; set; }
     }
@@ -48,7 +43,6 @@ namespace ICSharpCode.AvalonEdit.Folding
 
         public FoldingManager(TextDocument document)
         {
-            Document = document;
             // The sections move with each change, as the editor's caret does.
             document.Changed += (sender, e) =>
             {
@@ -59,8 +53,6 @@ namespace ICSharpCode.AvalonEdit.Folding
                 }
             };
         }
-
-        public TextDocument Document { get; }
 
         /// <summary>Always the same TextSegmentCollection&lt;FoldingSection&gt; object, refilled by UpdateFoldings.</summary>
         public IEnumerable<FoldingSection> AllFoldings

@@ -1,13 +1,11 @@
 // Plain stand-in for the AvalonEdit library (ICSharpCode.AvalonEdit), written from this project's calls; only the members the project uses.
-using System;
 using System.Xml;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
 {
-    /// <summary>A syntax highlighting definition (the stand-in only keeps its name).</summary>
+    /// <summary>A syntax highlighting definition (the stand-in keeps nothing of it).</summary>
     public interface IHighlightingDefinition
     {
-        string Name { get; }
     }
 
     /// <summary>The single highlighting manager.</summary>
@@ -32,7 +30,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
     public static class HighlightingLoader
     {
         /// <summary>
-        /// Reads the root element of an XSHD file and returns a definition named after its "name" attribute.
+        /// Reads the root element of an XSHD file and returns a definition for it.
         /// Throws an XmlException when the root element is not SyntaxDefinition. The rules are not read.
         /// </summary>
         public static IHighlightingDefinition Load(XmlReader reader, HighlightingManager manager)
@@ -42,17 +40,11 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             {
                 throw new XmlException("Not an XSHD file: the root element must be SyntaxDefinition, not '" + reader.LocalName + "'.");
             }
-            return new XshdHighlightingDefinition(reader.GetAttribute("name"));
+            return new XshdHighlightingDefinition();
         }
 
         private sealed class XshdHighlightingDefinition : IHighlightingDefinition
         {
-            public XshdHighlightingDefinition(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; }
         }
     }
 }
