@@ -10,8 +10,6 @@ namespace AvalonDock
         private static readonly RoutedEvent StateChangedEvent = EventManager.RegisterRoutedEvent(
             "StateChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(DockableContent));
 
-        private string title;
-
         public DockableContent()
         {
             State = DockableContentState.Docked;
@@ -27,10 +25,8 @@ namespace AvalonDock
         // Shown on the tab, beside a small button that closes it.
         public string Title
         {
-            get { return title; }
             set
             {
-                title = value;
                 Button close = new Button { Content = "x", Margin = new Thickness(4, 0, 0, 0) };
                 close.Click += (sender, e) => Close();
                 Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { new TextBlock { Text = value }, close } };

@@ -7,18 +7,12 @@ namespace AvalonDock
     // A document tab. Show puts it in a manager's DocumentPane; Close takes it out again.
     public class DocumentContent : TabItem
     {
-        private string title;
         private DockingManager manager;
 
         // Shown on the tab.
         public string Title
         {
-            get { return title; }
-            set
-            {
-                title = value;
-                Header = value;
-            }
+            set { Header = value; }
         }
 
         // Kept only as a flag: documents never float here.

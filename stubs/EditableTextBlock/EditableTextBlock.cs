@@ -44,7 +44,6 @@ namespace Borgstrup.EditableTextBlock
         // Format with one placeholder, {0}, for Text.
         public string TextFormat
         {
-            get { return textFormat; }
             set
             {
                 textFormat = value;
@@ -57,7 +56,6 @@ namespace Borgstrup.EditableTextBlock
 
         public bool IsInEditMode
         {
-            get { return isInEditMode; }
             set
             {
                 if (value == isInEditMode || (value && !IsEditable))
