@@ -1898,7 +1898,8 @@ namespace LFStudio
                     System.Collections.ArrayList alfilepath = (System.Collections.ArrayList)sourceparentItem.ptofiles;
                     TagDesc tddelitem = (TagDesc)_sourceItem.Tag;
                     int indexdelete = alfilepath.IndexOf(tddelitem.ptofiles);
-                    // Copy the source entry into the target list.
+                    // Copy the source entry into the target list. The moved item shares sourceTD, so
+                    // sourceTD is pointed at the copy, the entry that the project saves.
                     System.Collections.ArrayList alsource;
                     cProject.EntityDesc stdeltemp;
                     if (sourceTD.ptofiles is System.Collections.ArrayList)
@@ -1906,12 +1907,14 @@ namespace LFStudio
                         // A folder is shallow-cloned, so the entries inside it are shared with the
                         // old list until that list is removed.
                         alsource = (sourceTD.ptofiles as System.Collections.ArrayList).Clone()as System.Collections.ArrayList;
+                        sourceTD.ptofiles = alsource;
                         
                         (targetTD.ptofiles as System.Collections.ArrayList).Add(alsource);
                     }
                     else
                     {
                         stdeltemp = new cProject.EntityDesc((alfilepath[indexdelete] as cProject.EntityDesc).path, (alfilepath[indexdelete] as cProject.EntityDesc).crypted);
+                        sourceTD.ptofiles = stdeltemp;
                         (targetTD.ptofiles as System.Collections.ArrayList).Add(stdeltemp);
                     }
                     alfilepath.RemoveAt(indexdelete);
@@ -2138,7 +2141,7 @@ namespace LFStudio
                 // Перемещаемся по framename.
                 var fs = te.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     if (LineConsist(current.Title.Split(' '), (string)cbGotoframename.SelectedItem))
                     {
@@ -2149,7 +2152,7 @@ namespace LFStudio
                         break;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
@@ -2204,7 +2207,7 @@ namespace LFStudio
                 // Перемещаемся по номеру кадра.
                 var fs = te.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
-                do
+                while (current != null)
                 {
                     if (LineConsist(current.Title.Split(' '), cbGotoframenumber.Text.ToString()))
                     {
@@ -2214,7 +2217,7 @@ namespace LFStudio
                         break;
                     }
                     current = fs.GetNextSegment(current);
-                } while (current != null);
+                }
             }
             catch (Exception ex)
             {
