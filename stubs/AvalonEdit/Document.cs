@@ -82,10 +82,7 @@ namespace ICSharpCode.AvalonEdit.Document
         /// <summary>Gets the line containing the offset (a line's break belongs to it; the text's length gives the last line).</summary>
         public DocumentLine GetLineByOffset(int offset)
         {
-            if (offset < 0 || offset > text.Length)
-            {
-                throw new ArgumentOutOfRangeException(nameof(offset), offset, "Offset must be between 0 and " + text.Length + ".");
-            }
+            CheckRange(offset, 0);
             int low = 0;
             int high = lines.Count - 1;
             while (low < high)

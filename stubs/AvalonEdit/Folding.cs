@@ -80,21 +80,16 @@ namespace ICSharpCode.AvalonEdit.Folding
                     folded.Add(new KeyValuePair<int, int>(old.StartOffset, old.EndOffset));
                 }
             }
-            var sections = new List<FoldingSection>();
+            foldings.Clear();
             foreach (NewFolding newFolding in newFoldings)
             {
-                sections.Add(new FoldingSection
+                foldings.Add(new FoldingSection
                 {
                     StartOffset = newFolding.StartOffset,
                     EndOffset = newFolding.EndOffset,
                     Title = newFolding.Name,
                     IsFolded = folded.Contains(new KeyValuePair<int, int>(newFolding.StartOffset, newFolding.EndOffset)),
                 });
-            }
-            foldings.Clear();
-            foreach (FoldingSection section in sections)
-            {
-                foldings.Add(section);
             }
         }
     }
