@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace EmailSendWPF
@@ -35,6 +36,11 @@ namespace EmailSendWPF
             emailer.IsHtml = chkHtml.IsChecked == true;
             emailer.AuthenticationMode = cmbAuth.SelectedIndex;
             emailer.SendUsing = cmbSendUsing.SelectedIndex;
+            // The failure comes on the sending thread, so the message box is shown on this one.
+            emailer.SendFailed += delegate(Exception ex)
+            {
+                Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error)));
+            };
             emailer.SendEmail();
         }
     }

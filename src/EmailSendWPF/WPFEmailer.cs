@@ -24,6 +24,9 @@ namespace EmailSendWPF
         public bool IsHtml;
         public int SendUsing;
 
+        // Raised on the sending thread when the message could not be built or sent.
+        public event Action<Exception> SendFailed;
+
 
         public WPFEmailer() { }
         /// <summary>
@@ -104,13 +107,25 @@ namespace EmailSendWPF
                 }
                 catch(Exception er)
                 {
-                    er.ToString();
+                    if (SendFailed != null)
+                    {
+                        SendFailed(er);
+                    }
+                }
+                finally
+                {
+                    // Disposing the message closes the attachment's file.
+                    msg.Dispose();
+                    client.Dispose();
                 }
                 
             }
             catch(Exception ew)
             {
-                ew.ToString();
+                if (SendFailed != null)
+                {
+                    SendFailed(ew);
+                }
             }
         } 
     }

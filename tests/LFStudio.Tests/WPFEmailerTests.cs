@@ -54,7 +54,7 @@ namespace LFStudio.Tests
                                 data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
                             }
                             await writer.WriteLineAsync("250 queued");
-                            // WPFEmailer never disposes its SmtpClient, so no QUIT follows: stop here.
+                            // The message is in; the QUIT that may follow is not needed.
                             return data.ToString();
                         }
                     }
@@ -74,6 +74,15 @@ namespace LFStudio.Tests
                 From = "from@example.com", To = "to@example.com", CC = cc,
                 Subject = "Test subject", Body = "Test body", AttachmentPath = attachmentPath,
             };
+        }
+
+        /// <summary>Sends and returns what SendFailed reported, or null when it was not raised in time.</summary>
+        private static Exception SendFailure(WPFEmailer emailer, TimeSpan timeout)
+        {
+            TaskCompletionSource<Exception> failed = new TaskCompletionSource<Exception>();
+            emailer.SendFailed += ex => failed.TrySetResult(ex);
+            emailer.SendEmail();
+            return failed.Task.Wait(timeout) ? failed.Task.Result : null;
         }
 
         private static string[] Headers(string data)
@@ -122,15 +131,27 @@ namespace LFStudio.Tests
         }
 
         [Fact]
-        public async Task MissingAttachmentSendsNothing()
+        public async Task MissingAttachmentSendsNothingAndReportsIt()
         {
             using (SmtpSink sink = new SmtpSink())
             {
                 string missing = Path.Combine(Path.GetTempPath(), "wpfemailer-missing-" + Guid.NewGuid().ToString("N") + ".txt");
-                Emailer(sink.Port, "cc@example.com", missing).SendEmail();
 
+                Assert.IsType<FileNotFoundException>(SendFailure(Emailer(sink.Port, "cc@example.com", missing), MessageWait));
                 Assert.Null(await sink.ReceiveAsync(TimeSpan.FromSeconds(2)));
             }
+        }
+
+        [Fact]
+        public void UnreachableServerIsReported()
+        {
+            int port;
+            using (SmtpSink sink = new SmtpSink())
+            {
+                port = sink.Port;
+            }
+
+            Assert.IsType<System.Net.Mail.SmtpException>(SendFailure(Emailer(port, "", ""), MessageWait));
         }
     }
 }
