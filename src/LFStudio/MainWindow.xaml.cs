@@ -371,7 +371,15 @@ namespace LFStudio
                 AppGlobals.MainEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
                 AppGlobals.CurOffset = ((DockManager.ActiveContent as DocumentContent).Content as TextEditor).TextArea.Caret.Offset;
                 e.Handled = true;
-                wf.ShowDialog();
+                // The Find buttons may have shown the window already; ShowDialog would throw then.
+                if (wf.IsVisible)
+                {
+                    wf.Activate();
+                }
+                else
+                {
+                    wf.ShowDialog();
+                }
             }
         }
 
@@ -817,11 +825,15 @@ namespace LFStudio
             {
                 cProject project;
                 XmlSerializer dadasda = new XmlSerializer(typeof(cProject), new Type[] { typeof(cProject.EntityDesc) });
-                // If deserialization fails, the stream is left open. dfs.Close is reached only on
-                // success.
                 FileStream dfs = new FileStream(fn, FileMode.Open);
-                
-                project = (cProject)dadasda.Deserialize(dfs);
+                try
+                {
+                    project = (cProject)dadasda.Deserialize(dfs);
+                }
+                finally
+                {
+                    dfs.Close();
+                }
                 project.currentpath = fn;
                 lProjects.Add((cProject)project);
                 // Делаем этот проект текущим.
@@ -833,7 +845,6 @@ namespace LFStudio
                 // Добавляем данные для item(project) в tv.
                 cProject.EntityDesc ed = (cProject.EntityDesc)(lProjects[curProject].files[0]as System.Collections.ArrayList)[0];
                 (tviProjects.Items[curProject] as lfTreeViewItem).Tag = new TagDesc(curProject, ed.path, lProjects[curProject].files[0]);
-                dfs.Close();
             }
             catch (Exception e)
             {
@@ -1142,7 +1153,10 @@ namespace LFStudio
             try
             {
                 wCreateNewFolder wcnf = new wCreateNewFolder();
-                wcnf.ShowDialog();
+                if (wcnf.ShowDialog() != true)
+                {
+                    return;
+                }
 
                 // Добавляем новую папку в проект.
                 cProject.EntityDesc ed = new cProject.EntityDesc(wcnf.foldername, false);
@@ -1463,6 +1477,14 @@ namespace LFStudio
                 // as the walk-up in tvExplorer_SelectedItemChanged found it.
                 tviProjects.Items.RemoveAt(curProject);
                 lProjects.RemoveAt(curProject);
+                // Open files of the later projects keep their project, which is now one index lower.
+                for (int i = 0; i < DockManager.Documents.Count; i++)
+                {
+                    if ((DockManager.Documents[i].Content as TextEditor).numProject > curProject)
+                    {
+                        (DockManager.Documents[i].Content as TextEditor).numProject--;
+                    }
+                }
                 if (lProjects.Count == 0)
                 {
                     curProject = -1;
