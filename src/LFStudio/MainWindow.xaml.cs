@@ -1480,9 +1480,10 @@ namespace LFStudio
                 // Open files of the later projects keep their project, which is now one index lower.
                 for (int i = 0; i < DockManager.Documents.Count; i++)
                 {
-                    if ((DockManager.Documents[i].Content as TextEditor).numProject > curProject)
+                    TextEditor te = DockManager.Documents[i].Content as TextEditor;
+                    if (te.numProject > curProject)
                     {
-                        (DockManager.Documents[i].Content as TextEditor).numProject--;
+                        te.numProject--;
                     }
                 }
                 if (lProjects.Count == 0)
