@@ -136,7 +136,7 @@ namespace LFStudio
                 (cmc.cmFolder.Items[1] as MenuItem).Click += new RoutedEventHandler(delfolder_Click);
 
                 // Загружаем описание команд для автодополнения и сворачивания.
-                XmlSerializer dadasda = new XmlSerializer(typeof(SettingsStore),new Type[] { typeof(SettingsStore.Frame), typeof(SettingsStore.FrameDesc) });
+                XmlSerializer serializer = new XmlSerializer(typeof(SettingsStore),new Type[] { typeof(SettingsStore.Frame), typeof(SettingsStore.FrameDesc) });
                 // main.xml must sit next to the executable. If it is missing, the exception jumps
                 // to the catch below, so the command lists, the projects and the plugins are never
                 // loaded.
@@ -144,7 +144,7 @@ namespace LFStudio
                 
                 // AppGlobals.AppSettings drives completion, folding and the frame combo boxes, so it has to
                 // be set before any file is opened.
-                AppGlobals.AppSettings = (SettingsStore)dadasda.Deserialize(dfs);
+                AppGlobals.AppSettings = (SettingsStore)serializer.Deserialize(dfs);
                 
                 dfs.Close();
 
@@ -284,11 +284,11 @@ namespace LFStudio
                 // The header is the path of the project root entry, which is files[0][0]. The Tag
                 // carries the project whose exe sbRunGame_Click launches, so entry k is project k.
                 sbRunGame.Items.Add(new MenuItem() { Header = (((lProjects[k].files[0]) as System.Collections.ArrayList)[0] as cProject.EntityDesc).path, Tag = lProjects[k] });
-                ((sbRunGame.Items[sbRunGame.Items.Count - 1]) as MenuItem).Click += new RoutedEventHandler(sbRunGameClick);
+                ((sbRunGame.Items[sbRunGame.Items.Count - 1]) as MenuItem).Click += new RoutedEventHandler(sbRunGameItem_Click);
             }
         }
         cProject sbRungameproject = null;
-        private void sbRunGameClick(object sender, RoutedEventArgs e)
+        private void sbRunGameItem_Click(object sender, RoutedEventArgs e)
         {
             // The index shown in "Run game(n)" is 1-based. It is taken from the item's position in
             // the split button.
@@ -319,12 +319,12 @@ namespace LFStudio
                 }
                 // The exe is read from the project at the click, so the path entered in the
                 // properties dialog is the one launched.
-                string tooo = sbRungameproject.path_to_exe;
+                string pathtoexe = sbRungameproject.path_to_exe;
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
-                info.FileName = tooo;
+                info.FileName = pathtoexe;
                 // The game is started from its own folder, so any relative paths it uses resolve
                 // there.
-                info.WorkingDirectory = System.IO.Path.GetDirectoryName(tooo);
+                info.WorkingDirectory = System.IO.Path.GetDirectoryName(pathtoexe);
                 System.Diagnostics.Process.Start(info);
             }
             catch (Exception ex)
@@ -623,15 +623,15 @@ namespace LFStudio
             }
             DocumentLine cl = ta.Document.GetLineByOffset(ta.Caret.Offset);
             string cur = ta.Document.GetText(cl.Offset, cl.Length);
-            string[] fdfg = cur.Split(' ');
-            fdfg = AppGlobals.DeleteEmptyElements(fdfg);
-            if (fdfg.Length != 0)
+            string[] words = cur.Split(' ');
+            words = AppGlobals.DeleteEmptyElements(words);
+            if (words.Length != 0)
             {
                 // A line that holds only "<frame>" is waiting for its number and name, so no
                 // completion is offered yet.
-                if (fdfg[0] == "<frame>")
+                if (words[0] == "<frame>")
                 {
-                    if (fdfg.Length < 2)
+                    if (words.Length < 2)
                     {
                         return false;
                     }
@@ -806,11 +806,11 @@ namespace LFStudio
             try
             {
                 cProject project = lProjects[curProject];
-                XmlSerializer dadasda = new XmlSerializer(typeof(cProject), new Type[] { typeof(cProject.EntityDesc) });
+                XmlSerializer serializer = new XmlSerializer(typeof(cProject), new Type[] { typeof(cProject.EntityDesc) });
                 // The writer is not closed if Serialize throws, and the file stays open until it
                 // is collected.
                 StreamWriter dfs = new StreamWriter(fn);
-                dadasda.Serialize(dfs, project);
+                serializer.Serialize(dfs, project);
                 dfs.Close();
             }
             catch (Exception e)
@@ -824,11 +824,11 @@ namespace LFStudio
             try
             {
                 cProject project;
-                XmlSerializer dadasda = new XmlSerializer(typeof(cProject), new Type[] { typeof(cProject.EntityDesc) });
+                XmlSerializer serializer = new XmlSerializer(typeof(cProject), new Type[] { typeof(cProject.EntityDesc) });
                 FileStream dfs = new FileStream(fn, FileMode.Open);
                 try
                 {
-                    project = (cProject)dadasda.Deserialize(dfs);
+                    project = (cProject)serializer.Deserialize(dfs);
                 }
                 finally
                 {
@@ -1924,7 +1924,7 @@ namespace LFStudio
                     // Copy the source entry into the target list. The moved item shares sourceTD, so
                     // sourceTD is pointed at the copy, the entry that the project saves.
                     System.Collections.ArrayList alsource;
-                    cProject.EntityDesc stdeltemp;
+                    cProject.EntityDesc entrycopy;
                     if (sourceTD.ptofiles is System.Collections.ArrayList)
                     {
                         // A folder is shallow-cloned, so the entries inside it are shared with the
@@ -1936,9 +1936,9 @@ namespace LFStudio
                     }
                     else
                     {
-                        stdeltemp = new cProject.EntityDesc((alfilepath[indexdelete] as cProject.EntityDesc).path, (alfilepath[indexdelete] as cProject.EntityDesc).crypted);
-                        sourceTD.ptofiles = stdeltemp;
-                        (targetTD.ptofiles as System.Collections.ArrayList).Add(stdeltemp);
+                        entrycopy = new cProject.EntityDesc((alfilepath[indexdelete] as cProject.EntityDesc).path, (alfilepath[indexdelete] as cProject.EntityDesc).crypted);
+                        sourceTD.ptofiles = entrycopy;
+                        (targetTD.ptofiles as System.Collections.ArrayList).Add(entrycopy);
                     }
                     alfilepath.RemoveAt(indexdelete);
                     //Finding the Parent ItemControl of dragged TreeViewItem 
@@ -2028,8 +2028,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
@@ -2046,8 +2046,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                TextSegmentCollection<ICSharpCode.AvalonEdit.Folding.FoldingSection> fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
@@ -2064,8 +2064,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                var fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                var fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
@@ -2089,8 +2089,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                var fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                var fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
@@ -2113,8 +2113,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                var fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                var fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
@@ -2134,8 +2134,8 @@ namespace LFStudio
         {
             try
             {
-                TextEditor currentTextArea = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
-                var fs = currentTextArea.fs;
+                TextEditor currentEditor = (DockManager.ActiveContent as DocumentContent).Content as TextEditor;
+                var fs = currentEditor.fs;
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
