@@ -726,8 +726,6 @@ namespace LFStudio
 
                 // Load the highlighting
 
-                string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-
                 using (XmlTextReader reader = new XmlTextReader(folderpath + "lf2.xshd"))
                 {
                     te.SyntaxHighlighting = ICSharpCode.AvalonEdit.Highlighting.Xshd.HighlightingLoader.Load(reader, HighlightingManager.Instance);
@@ -835,7 +833,7 @@ namespace LFStudio
                     dfs.Close();
                 }
                 project.currentpath = fn;
-                lProjects.Add((cProject)project);
+                lProjects.Add(project);
                 // Делаем этот проект текущим.
                 curProject = lProjects.Count - 1;
                 // The root Tag is replaced on every load, so it points at the last project loaded.
@@ -1802,7 +1800,7 @@ namespace LFStudio
                             {
                                 if ((_target.Type == "Folder") || (_target.Type == "Project"))
                                 {
-                                    if (!draggedItem.HeaderText.ToString().Equals(_target.HeaderText.ToString()))
+                                    if (!draggedItem.HeaderText.Equals(_target.HeaderText))
                                     {
                                         // Confirm move operation?
                                         CopyItem(draggedItem, _target);
@@ -1884,7 +1882,7 @@ namespace LFStudio
                 bool _isEqual = false;
                 // Items are compared by header text, so a folder and file with the same name count
                 // as equal.
-                if (!_sourceItem.HeaderText.ToString().Equals(_targetItem.HeaderText.ToString()))
+                if (!_sourceItem.HeaderText.Equals(_targetItem.HeaderText))
                 {
                     if ((_targetItem.Type == "Folder") || (_targetItem.Type == "Project"))
                     {
@@ -1906,7 +1904,7 @@ namespace LFStudio
         private void CopyItem(lfTreeViewItem _sourceItem, lfTreeViewItem _targetItem)
         {
             //Asking user wether he want to drop the dragged TreeViewItem here or not
-            if (System.Windows.MessageBox.Show("Would you like to drop " + _sourceItem.HeaderText.ToString() + " into " + _targetItem.HeaderText.ToString(), "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (System.Windows.MessageBox.Show("Would you like to drop " + _sourceItem.HeaderText + " into " + _targetItem.HeaderText, "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 try
                 {
@@ -2232,7 +2230,7 @@ namespace LFStudio
                 var current = fs.FindFirstSegmentWithStartAfter(0);
                 while (current != null)
                 {
-                    if (LineConsist(current.Title.Split(' '), cbGotoframenumber.Text.ToString()))
+                    if (LineConsist(current.Title.Split(' '), cbGotoframenumber.Text))
                     {
                         var dline = te.Document.GetLineByOffset(current.StartOffset);
                         te.ScrollToLine(dline.LineNumber);
