@@ -415,7 +415,7 @@ namespace LFStudio
         /// <summary>
         /// Lists the top-level frame init tags, which are the words offered outside any block.
         /// </summary>
-        private List<string> GetTags0(string element = "")
+        private List<string> GetFrameInitTags(string element = "")
         {
             List<string> ls = new List<string>();
             for (int i = 0; i < AppGlobals.AppSettings.Frames.Count; i++)
@@ -493,7 +493,7 @@ namespace LFStudio
                 // outside every block, so top-level tags are offered.
                 if (cl == null)
                 {
-                    complitionFindWords = GetTags0();
+                    complitionFindWords = GetFrameInitTags();
                     return complitionFindWords;
                 }
                 string prev = ta.Document.GetText(cl.Offset, cl.Length);
@@ -527,7 +527,7 @@ namespace LFStudio
                     }
                     else if (LineConsist(prev.Split(' '), AppGlobals.AppSettings.Frames[j].close_tag))
                     {
-                        complitionFindWords = GetTags0();
+                        complitionFindWords = GetFrameInitTags();
                         return complitionFindWords;
                     }
                     for (int m = 0; m < AppGlobals.AppSettings.Frames[j].subframes.Count; m++)
@@ -869,7 +869,7 @@ namespace LFStudio
                 // Создаем item для проекта.
                 lfTreeViewItem newitem = new lfTreeViewItem("Folder") { HeaderText = Path.GetFileName((al[0] as cProject.EntityDesc).path) };
                 root.Items.Add(newitem);
-                root.textBlock.PreviewKeyDown += etb1_KeyDown;
+                root.textBlock.PreviewKeyDown += etb_KeyDown;
                 newitem.Tag = new TagDesc(curProject, (al[0] as cProject.EntityDesc).path, al);
                 root.textBlock.Tag = newitem.Tag;
                 // Only the top level becomes a project node with the project menu. Deeper lists
@@ -892,12 +892,12 @@ namespace LFStudio
                     if (al[i] is cProject.EntityDesc)
                     {
                         // Создаем новый item для файла.
-                        root.textBlock.PreviewKeyDown += etb1_KeyDown;
-                        lfTreeViewItem new2item = new lfTreeViewItem(DetectType(al[i] as cProject.EntityDesc)) { HeaderText = Path.GetFileName((al[i] as cProject.EntityDesc).path) };
-                        newitem.Items.Add(new2item);
-                        new2item.Tag = new TagDesc(curProject, (al[i] as cProject.EntityDesc).path, al[i]);
-                        root.textBlock.Tag = new2item.Tag;
-                        new2item.ContextMenu = (cmc.cmFile);
+                        root.textBlock.PreviewKeyDown += etb_KeyDown;
+                        lfTreeViewItem fileitem = new lfTreeViewItem(DetectType(al[i] as cProject.EntityDesc)) { HeaderText = Path.GetFileName((al[i] as cProject.EntityDesc).path) };
+                        newitem.Items.Add(fileitem);
+                        fileitem.Tag = new TagDesc(curProject, (al[i] as cProject.EntityDesc).path, al[i]);
+                        root.textBlock.Tag = fileitem.Tag;
+                        fileitem.ContextMenu = (cmc.cmFile);
                     }
                     else
                     {
@@ -1697,8 +1697,8 @@ namespace LFStudio
                     if ((tmp.Header as StackPanel).Children[1] is EditableTextBlock)
                     {
                         EditableTextBlock etb = (tmp.Header as StackPanel).Children[1] as EditableTextBlock;
-                        etb.PreviewKeyDown -= this.etb1_KeyDown;
-                        etb.PreviewKeyDown += this.etb1_KeyDown;
+                        etb.PreviewKeyDown -= this.etb_KeyDown;
+                        etb.PreviewKeyDown += this.etb_KeyDown;
                         if (etb.IsEditable)
                         {
                             etb.IsInEditMode = EditMode;
@@ -1711,7 +1711,7 @@ namespace LFStudio
                 new wException(e).ShowDialog();
             }
         }
-        private void etb1_KeyDown(object sender, KeyEventArgs e)
+        private void etb_KeyDown(object sender, KeyEventArgs e)
         {
             try
             {
@@ -1879,7 +1879,7 @@ namespace LFStudio
                     return false;
                 }
                 //Check whether the target item is meeting your condition
-                bool _isEqual = false;
+                bool _canDrop = false;
                 // Items are compared by header text, so a folder and file with the same name count
                 // as equal.
                 if (!_sourceItem.HeaderText.Equals(_targetItem.HeaderText))
@@ -1888,11 +1888,11 @@ namespace LFStudio
                     {
                         if ((_sourceItem.Type != "Project") && (_sourceItem.Type != "Projects"))
                         {
-                            _isEqual = true;
+                            _canDrop = true;
                         }
                     }
                 }
-                return _isEqual;
+                return _canDrop;
             }
             catch (Exception ex)
             {
